@@ -133,10 +133,11 @@ namespace JaldaRel.Database
                                 }
                                 else
                                 {
-                                    // The new tblSync row is written while the reader on the same
-                                    // command is still open; the fresh ID is not taken from this
-                                    // insert but read back by the second SELECT below.
-                                    insertData.CommandText = string.Format("REPLACE INTO tblSync VALUES (NULL, '{0}', '{1}', 0, NULL)", leftStoreGUID, rightStoreGUID);
+                                    // The reader is closed before the new tblSync row is written on
+                                    // the same command; the fresh ID is not taken from this insert
+                                    // but read back by the second SELECT below.
+                                    reader.Close();
+                                    insertData.CommandText = string.Format("REPLACE INTO tblSync (ID, Guid1, Guid2, SyncType, LastSyncTime) VALUES (NULL, '{0}', '{1}', 0, NULL)", leftStoreGUID, rightStoreGUID);
                                     insertData.ExecuteNonQuery();
                                 }
 
@@ -475,9 +476,8 @@ namespace JaldaRel.Database
                                 {
                                     sqliteCommand.CommandText = "SELECT Guid2 FROM tblSync WHERE Guid1 = @id1";
                                     // Unlike the string-formatted GUID queries elsewhere, this one
-                                    // binds the Guid as a parameter; whether it matches rows
-                                    // written as text depends on how the provider stores Guid
-                                    // parameters.
+                                    // binds the Guid as a parameter; BinaryGUID=False in the
+                                    // connection string binds it as the same hyphenated text.
                                     sqliteCommand.Parameters.AddWithValue("@id1", guid);
                                 }
                                 else
@@ -936,11 +936,11 @@ namespace JaldaRel.Database
 
             if (string.IsNullOrEmpty(""))
             {
-                ConnectionString = "Data Source=" + DbPath + ";";
+                ConnectionString = "Data Source=" + DbPath + ";BinaryGUID=False;";
             }
             else
             {
-                ConnectionString = string.Format("Data Source={0};Password={1};", DbPath, "");
+                ConnectionString = string.Format("Data Source={0};Password={1};BinaryGUID=False;", DbPath, "");
             }
 
             // The schema must exist before any other call, since the queries assume these tables
@@ -994,8 +994,7 @@ namespace JaldaRel.Database
                                 if(!FTDbProvider.TableContainsColumn(ref sqliteCommand, "tblSync", "GUID1"))
                                 {
                                     // Added columns come at the end of the table, after
-                                    // ErrorCount; the positional REPLACE into tblSync in
-                                    // AddFoldersMetadata relies on this order.
+                                    // ErrorCount.
                                     FTDbProvider.ExecuteNonQuery(ref sqliteCommand, "ALTER TABLE tblSync ADD COLUMN Guid1 TEXT DEFAULT NULL;");
                                     FTDbProvider.ExecuteNonQuery(ref sqliteCommand, "CREATE INDEX IF NOT EXISTS tblSync_Guid1_index on tblSync (Guid1);");
                                 }
@@ -1142,9 +1141,9 @@ namespace JaldaRel.Database
                         }
                         else
                         {
-                            // The positional VALUES list fills ID, PstID and PstPath; the Guid
-                            // column is left at its default NULL.
-                            sqliteCommand.CommandText = "REPLACE INTO tblStoreIDToPath VALUES(NULL, @storeid, @path)";
+                            // The VALUES list fills ID, PstID and PstPath; the Guid column is left
+                            // at its default NULL.
+                            sqliteCommand.CommandText = "REPLACE INTO tblStoreIDToPath (ID, PstID, PstPath) VALUES(NULL, @storeid, @path)";
                             sqliteCommand.Parameters.Add(new SQLiteParameter("@storeid", storeID));
                             sqliteCommand.Parameters.Add(new SQLiteParameter("@path", storePath));
                             sqliteCommand.ExecuteNonQuery();
@@ -1449,14 +1448,16 @@ namespace JaldaRel.Database
         }
 
         /// <summary>
-        /// Records or replaces the hash for a store path. Unlike GetStoreHash, the path is not
-        /// trimmed here, so a path saved with a trailing backslash can't be found again by
-        /// GetStoreHash.
+        /// Records or replaces the hash for a store path. As in GetStoreHash, trailing
+        /// backslashes are cut off first, so GetStoreHash finds the path again.
         /// </summary>
         public static void SetStoreHash(string storePath, string fileHash)
         {
             if (string.IsNullOrEmpty(storePath) || string.IsNullOrEmpty(fileHash))
                 return;
+
+            if (storePath.EndsWith(@"\"))
+                storePath = storePath.TrimEnd(new char[] { '\\' });
 
 
             try

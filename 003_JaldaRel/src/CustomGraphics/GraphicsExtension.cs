@@ -116,7 +116,7 @@ namespace JaldaRel.CustomGraphics
         /// <param name="height">The height of the RectangleF to draw</param>
         /// <param name="radius">The radius of the rounded corners.</param>
         /// <returns>The Graphics with the rounded rectangle determined by x, y, width, height, and radius.</returns>
-        public static Graphics DrawRoundedRectangle(Graphics graphics, Pen pen, float x, float y, float width, float height, float radius)
+        public static Graphics DrawRoundedRectangle(this Graphics graphics, Pen pen, float x, float y, float width, float height, float radius)
         {
             RectangleF baseRect = new RectangleF(x, y, width, height);
             GraphicsPath gp = GenerateRoundedRectangle(baseRect, radius);
@@ -145,7 +145,7 @@ namespace JaldaRel.CustomGraphics
         /// <param name="height">The height of the RectangleF to draw.</param>
         /// <param name="radius">The radius of the rounded corners.</param>
         /// <returns>The Graphics with the rounded rectangle determined by x, y, width, height, and radius.</returns>
-        public static Graphics DrawRoundedRectangle(Graphics graphics, Pen pen, int x, int y, int width, int height, int radius)
+        public static Graphics DrawRoundedRectangle(this Graphics graphics, Pen pen, int x, int y, int width, int height, int radius)
         {
             // Each value is converted to float and passed on, so the zero-radius and capsule rules
             // of the float overload apply unchanged.
@@ -163,7 +163,7 @@ namespace JaldaRel.CustomGraphics
         /// <param name="height">The height of the RectangleF to draw</param>
         /// <param name="radius">The radius of the rounded corners.</param>
         /// <returns>The Graphics with the filled rounded rectangle determined by x, y, width, height, and radius.</returns>
-        public static Graphics FillRoundedRectangle(Graphics graphics, Brush brush, float x, float y, float width, float height, float radius)
+        public static Graphics FillRoundedRectangle(this Graphics graphics, Brush brush, float x, float y, float width, float height, float radius)
         {
             RectangleF baseRect = new RectangleF(x, y, width, height);
             GraphicsPath gp = GenerateRoundedRectangle(baseRect, radius);
@@ -187,7 +187,7 @@ namespace JaldaRel.CustomGraphics
         /// <param name="height">The height of the RectangleF to draw.</param>
         /// <param name="radius">The radius of the rounded corners.</param>
         /// <returns>The Graphics with the filled rounded rectangle determined by x, y, width, height, and radius.</returns>
-        public static Graphics FillRoundedRectangle(Graphics graphics, Brush brush, int x, int y, int width, int height, int radius)
+        public static Graphics FillRoundedRectangle(this Graphics graphics, Brush brush, int x, int y, int width, int height, int radius)
         {
             // Each value is converted to float and passed on, so the zero-radius and capsule rules
             // of the float overload apply unchanged.

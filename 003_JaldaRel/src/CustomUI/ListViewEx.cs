@@ -441,7 +441,14 @@ namespace JaldaRel.CustomUI
         public new ListViewItemEx Clone()
         {
 
-            ListViewItemEx newitem = base.Clone() as ListViewItemEx;
+            ListViewItem copy = (ListViewItem)base.Clone();
+            ListViewItemEx newitem = copy as ListViewItemEx;
+            // Mono's ListViewItem.Clone makes a plain ListViewItem, so the ListViewItemEx is made
+            // from that copy's subitems and image index, with its Name and Tag.
+            if (newitem == null)
+            {
+                newitem = new ListViewItemEx(copy.SubItems.Cast<ListViewSubItem>().ToArray(), copy.ImageIndex) { Name = copy.Name, Tag = copy.Tag };
+            }
             // The clone shares this item's SubItems instance rather than a copy. Its controls are
             // the same objects, and strings added through it are mirrored into the base subitems
             // of the item that created the list.
@@ -606,8 +613,9 @@ namespace JaldaRel.CustomUI
         public override void Clear()
         {
             // All four collections are cleared, so Show can no longer bring back items that were
-            // hidden before the clear.
-            base.Clear();
+            // hidden before the clear. The rows go through the owning view's own collection: under
+            // Mono's ListViewItem collection base.Clear() works on an empty list of its own.
+            ((ListView)this._listView).Items.Clear();
             this.Items.Clear();
             this.HiddenItems.Clear();
             this.HiddenItemsPositions.Clear();
@@ -1014,6 +1022,162 @@ namespace JaldaRel.CustomUI
             return ((index < Items.Count) && (index >= 0));
         }
         #endregion
+    }
+    #endregion
+
+    #region Specialized ListView with embedded controls
+
+    /// <summary>
+    /// List view whose rows are <see cref="ListViewItemEx"/> items; controls among their subitems are kept
+    /// over the cells of their columns.
+    /// </summary>
+    public class ListViewEx : ListView
+    {
+        /// <summary>
+        /// An embedded control with the item and column whose cell it covers.
+        /// </summary>
+        private class EmbeddedControl
+        {
+            public Control Control;
+            public int Column;
+            public ListViewItem Item;
+        }
+
+        private const int WM_PAINT = 0x000F;
+
+        private readonly ListViewExItemCollection items;
+        private readonly List<EmbeddedControl> embeddedControls = new List<EmbeddedControl>();
+
+        /// <summary>
+        /// Raised when an embedded control of an item is clicked.
+        /// </summary>
+        public event EcClickedHandler EcItemChecked;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ListViewEx"/> class.
+        /// </summary>
+        public ListViewEx()
+        {
+            this.items = new ListViewExItemCollection(this);
+        }
+
+        /// <summary>
+        /// Gets the collection of <see cref="ListViewItemEx"/> items, visible and hidden.
+        /// </summary>
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public new ListViewExItemCollection Items
+        {
+            get
+            {
+                return this.items;
+            }
+        }
+
+        /// <summary>
+        /// Adds the row of an item to the underlying ListView.
+        /// </summary>
+        /// <param name="item">The item to add.</param>
+        public void AddItemToBase(ListViewItemEx item)
+        {
+            base.Items.Add(item);
+        }
+
+        /// <summary>
+        /// Inserts the row of an item into the underlying ListView.
+        /// </summary>
+        /// <param name="index">The zero-based row where the item goes.</param>
+        /// <param name="item">The item to insert.</param>
+        public void InsertItemToBase(int index, ListViewItemEx item)
+        {
+            base.Items.Insert(index, item);
+        }
+
+        /// <summary>
+        /// Places a control over the cell of a column in a row, as a child of this list view.
+        /// </summary>
+        /// <param name="control">The control to embed.</param>
+        /// <param name="column">The column of the cell.</param>
+        /// <param name="row">The index of the row's item in <see cref="Items"/>.</param>
+        public void AddEmbeddedControl(Control control, int column, int row)
+        {
+            this.embeddedControls.Add(new EmbeddedControl { Control = control, Column = column, Item = this.items[row] });
+            control.Click += this.EmbeddedControl_Click;
+            this.Controls.Add(control);
+            control.BringToFront();
+            this.PlaceEmbeddedControls();
+        }
+
+        /// <summary>
+        /// Takes an embedded control off its cell and out of this list view's children.
+        /// </summary>
+        /// <param name="control">The control to remove.</param>
+        public void RemoveEmbeddedControl(Control control)
+        {
+            this.embeddedControls.RemoveAll(embedded => embedded.Control == control);
+            control.Click -= this.EmbeddedControl_Click;
+            this.Controls.Remove(control);
+            this.PlaceEmbeddedControls();
+        }
+
+        /// <summary>
+        /// Moves every embedded control over its cell: the row's bounds, cut to the left edge and width
+        /// of the column, so it follows scrolling, sorting, resized columns and moved rows. The cell of a
+        /// control often has no base subitem (and Mono's ListViewItem gives none), so its bounds can't serve.
+        /// </summary>
+        private void PlaceEmbeddedControls()
+        {
+            foreach (EmbeddedControl embedded in this.embeddedControls)
+            {
+                if (embedded.Item.ListView != this || embedded.Column >= this.Columns.Count)
+                {
+                    continue;
+                }
+                Rectangle row = embedded.Item.Bounds;
+                ColumnHeader header = this.Columns[embedded.Column];
+                int left = row.Left;
+                foreach (ColumnHeader other in this.Columns)
+                {
+                    if (other.DisplayIndex < header.DisplayIndex)
+                    {
+                        left += other.Width;
+                    }
+                }
+                embedded.Control.Bounds = new Rectangle(left, row.Top, header.Width, row.Height);
+            }
+        }
+
+        /// <summary>
+        /// Raises <see cref="EcItemChecked"/> for the item of the clicked control.
+        /// </summary>
+        private void EmbeddedControl_Click(object sender, EventArgs e)
+        {
+            EmbeddedControl embedded = this.embeddedControls.Find(f => f.Control == sender);
+            if (embedded != null && this.EcItemChecked != null)
+            {
+                this.EcItemChecked(this, new EcClickedEventArgs(this, embedded.Item));
+            }
+        }
+
+        /// <summary>
+        /// Places the embedded controls again whenever the list paints.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WM_PAINT)
+            {
+                this.PlaceEmbeddedControls();
+            }
+            base.WndProc(ref m);
+        }
+
+        /// <summary>
+        /// Places the embedded controls again when a column is resized.
+        /// </summary>
+        protected override void OnColumnWidthChanged(ColumnWidthChangedEventArgs e)
+        {
+            base.OnColumnWidthChanged(e);
+            this.PlaceEmbeddedControls();
+        }
     }
     #endregion
 

@@ -25,10 +25,13 @@ namespace JaldaRel.CustomUI
             ListViewItemEx lvi2=(ListViewItemEx)o2;
             string text2;
 
-            // A sub-item that is a Control is compared by its Text; any other sub-item by its
-            // ToString result.
+            // A sub-item that is a Control or a ListViewSubItem is compared by its Text (Mono's
+            // ListViewSubItem.ToString does not carry the text); any other sub-item by its ToString
+            // result.
             if (lvi2.SubItems[ByColumn] is Control)
                 text2 = ((Control)lvi2.SubItems[ByColumn]).Text;
+            else if (lvi2.SubItems[ByColumn] is ListViewItem.ListViewSubItem)
+                text2 = ((ListViewItem.ListViewSubItem)lvi2.SubItems[ByColumn]).Text;
             else
                 text2=lvi2.SubItems[ByColumn].ToString();
 
@@ -38,15 +41,16 @@ namespace JaldaRel.CustomUI
 
             if (lvi1.SubItems[ByColumn] is Control)
                 text1 = ((Control)lvi1.SubItems[ByColumn]).Text;
+            else if (lvi1.SubItems[ByColumn] is ListViewItem.ListViewSubItem)
+                text1 = ((ListViewItem.ListViewSubItem)lvi1.SubItems[ByColumn]).Text;
             else
                 text1=lvi1.SubItems[ByColumn].ToString();
 
-            // The arguments are swapped on purpose: Ascending compares text2 to text1, so the sort
-            // order follows the list's Sorting flag through this swap. Comparison is
-            // culture-sensitive string order, so "10" sorts before "9".
+            // Ascending compares text1 to text2, so A comes before Z; Descending the other way
+            // round. Comparison is culture-sensitive string order, so "10" sorts before "9".
             int result = lvi2.ListView.Sorting==SortOrder.Ascending ? 
-                String.Compare(text2, text1) : 
-                String.Compare(text1, text2);
+                String.Compare(text1, text2) : 
+                String.Compare(text2, text1);
             LastSort = ByColumn;
             return result;
         }
