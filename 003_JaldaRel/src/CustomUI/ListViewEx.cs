@@ -1059,6 +1059,7 @@ namespace JaldaRel.CustomUI
         public ListViewEx()
         {
             this.items = new ListViewExItemCollection(this);
+            Application.Idle += this.Application_Idle;
         }
 
         /// <summary>
@@ -1168,6 +1169,24 @@ namespace JaldaRel.CustomUI
                 this.PlaceEmbeddedControls();
             }
             base.WndProc(ref m);
+        }
+
+        /// <summary>
+        /// Places the embedded controls again once pending messages are handled: Mono's ListView
+        /// scrolls an inner view of its own, and this list view gets no paint for that.
+        /// </summary>
+        private void Application_Idle(object sender, EventArgs e)
+        {
+            this.PlaceEmbeddedControls();
+        }
+
+        /// <summary>
+        /// Stops following the application's idle time.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            Application.Idle -= this.Application_Idle;
+            base.Dispose(disposing);
         }
 
         /// <summary>
