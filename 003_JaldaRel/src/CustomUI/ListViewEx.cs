@@ -1117,7 +1117,6 @@ namespace JaldaRel.CustomUI
             this.embeddedControls.RemoveAll(embedded => embedded.Control == control);
             control.Click -= this.EmbeddedControl_Click;
             this.Controls.Remove(control);
-            this.PlaceEmbeddedControls();
         }
 
         /// <summary>
