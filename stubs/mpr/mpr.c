@@ -28,7 +28,7 @@ typedef struct
     char *lpProvider;
 } NETRESOURCE;
 
-/* Starts a match of prefix at the head of path that ends at a backslash or the path's end. */
+/* Tells whether path starts with prefix, followed by a backslash or the path's end. */
 static int has_prefix(const char *path, const char *prefix)
 {
     size_t n = strlen(prefix);
@@ -42,16 +42,12 @@ static int has_prefix(const char *path, const char *prefix)
 static size_t find_mapping(const char *path, int key, char *share, size_t size)
 {
     const char *name = getenv("MPR_TABLE");
-    FILE *table = (name != NULL) ? fopen(name, "r") : NULL;
+    FILE *table;
     char line[1024], drive[256], remote[768];
     size_t found = 0;
 
-    if (table == NULL || path == NULL)
-    {
-        if (table != NULL)
-            fclose(table);
+    if (path == NULL || name == NULL || (table = fopen(name, "r")) == NULL)
         return 0;
-    }
     while (found == 0 && fgets(line, sizeof(line), table) != NULL)
     {
         if (sscanf(line, "%255s %767s", drive, remote) != 2)
