@@ -161,8 +161,8 @@ namespace JaldaRel.Database
                         }
                         // Parameters are added only now, after the tblSync statements, because
                         // those statements carry no parameters; the same two parameters then serve
-                        // the duplicate check and the insert.
-                        insertData.CommandText = string.Format("SELECT tblFolders.ID FROM tblSync, tblFolders WHERE tblSync.ID = SyncID AND SyncID = {0} AND EntryID1 = @entryID1 AND EntryID2 = @entryID2", syncID);
+                        // the duplicate check and the insert, swapped in both when swap is set.
+                        insertData.CommandText = string.Format("SELECT tblFolders.ID FROM tblSync, tblFolders WHERE tblSync.ID = SyncID AND SyncID = {0} AND EntryID1 = {1} AND EntryID2 = {2}", syncID, swap ? "@entryID2" : "@entryID1", swap ? "@entryID1" : "@entryID2");
                         insertData.Parameters.AddWithValue("@entryID1", entryID1);
                         insertData.Parameters.AddWithValue("@entryID2", entryID2);
                         using (var reader = insertData.ExecuteReader())
@@ -182,8 +182,7 @@ namespace JaldaRel.Database
                         }
 
                         // With swap set, the two entry IDs are stored in reverse, so entryID2
-                        // lands in the left column; the duplicate check above still compared them
-                        // unswapped.
+                        // lands in the left column, as the duplicate check above compared them.
                         if (!swap)
                         {
                             insertData.CommandText = string.Format("REPLACE INTO tblFolders (ID, EntryID1, EntryID2, SyncID, Active) VALUES (NULL, @entryID1, @entryID2, {0}, 1)", syncID);
@@ -513,7 +512,8 @@ namespace JaldaRel.Database
 
         /// <summary>
         /// Deletes a store pair with all its folders and items inside one transaction; when no pair
-        /// matches, the transaction commits having done nothing.
+        /// matches, the transaction commits having done nothing. An error rolls it back and is
+        /// logged.
         /// </summary>
         public static void RemoveStoresMetadata(Guid leftStoreGUID, Guid rightStoreGUID)
         {
@@ -571,6 +571,7 @@ namespace JaldaRel.Database
                         catch
                         {
                             sqliteTransaction.Rollback();
+                            throw;
                         }
                     }
                 }
@@ -634,6 +635,7 @@ namespace JaldaRel.Database
                         catch
                         {
                             sqliteTransaction.Rollback();
+                            throw;
                         }
                     }
                 }
@@ -685,16 +687,17 @@ namespace JaldaRel.Database
 
         /// <summary>
         /// Writes both folder hashes. A caller may pass its own connection to reuse it; that
-        /// connection is opened if needed but never closed here, and a connection created here is
-        /// not disposed either.
+        /// connection is opened if needed but never closed here, while a connection created here is
+        /// disposed at the end.
         /// </summary>
         public static void UpdateFolderHash(int folderID, string hashLeft, string hashRight, SQLiteConnection sqliteConnection = null)
         {
+            SQLiteConnection ownConnection = null;
             try
             {
                 if (sqliteConnection == null)
                 {
-                    sqliteConnection = FTDbProvider.GetSQLConnection();
+                    sqliteConnection = ownConnection = FTDbProvider.GetSQLConnection();
                 }
 
                 if (sqliteConnection.State != ConnectionState.Open)
@@ -712,6 +715,11 @@ namespace JaldaRel.Database
             catch (Exception e)
             {
                 FTLog.Error(e.Message);
+            }
+            finally
+            {
+                if (ownConnection != null)
+                    ownConnection.Dispose();
             }
         }
 
@@ -778,9 +786,8 @@ namespace JaldaRel.Database
         }
 
         /// <summary>
-        /// Returns the error count of the first pair with this left GUID, or -1 when none exists. A
-        /// NULL ErrorCount, which is what new rows from AddFoldersMetadata hold, makes GetInt32
-        /// throw to the caller.
+        /// Returns the error count of the first pair with this left GUID, or -1 when none exists or
+        /// its ErrorCount is still NULL, as new rows from AddFoldersMetadata hold it.
         /// </summary>
         public static int GetPstErrorCount(Guid storeGUID)
         {
@@ -794,7 +801,7 @@ namespace JaldaRel.Database
                     sqliteConnection.Open();
                     using (var reader = sqliteCommand.ExecuteReader())
                     {
-                        if (reader.Read())
+                        if (reader.Read() && !reader.IsDBNull(0))
                         {
                             errorCount = reader.GetInt32(0);
                         }

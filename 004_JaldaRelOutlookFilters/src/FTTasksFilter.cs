@@ -9,7 +9,7 @@ namespace JaldaRel.OutlookFilters
             StringCollection exludedCategories ) 
             : base( excludePrivate, excludeCategories, exludedCategories )
         {
-            // Old-item settings stay false and 0 here and are not part of this filter's hash.
+            // Old-item settings stay false and 0 here, which leaves them out of this filter's hash.
             this.ExcludeCompleted = excludeCompleted;
         }
 
@@ -40,6 +40,13 @@ namespace JaldaRel.OutlookFilters
                 // "TrueFalseTrue".
                 hash = (object)this.ExcludePrivate + ( (object)this.ExcludeCompleted ).ToString() + 
                     (object)this.ExcludeCategories;
+
+                // Old-item settings only count when that exclusion is on, so a filter without it
+                // keeps the hash of the constructor that has no old-item settings.
+                if ( this.ExcludeOldItems )
+                {
+                    hash += this.ExcludeOldItems.ToString() + this.ExcludedOldItemsMonthsCount;
+                }
 
                 // Categories only count when exclusion is on, so the same list with exclusion off
                 // hashes the same as no list.

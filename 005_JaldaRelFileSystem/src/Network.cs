@@ -95,7 +95,7 @@ namespace JaldaRel.FileSystem
 
         private const int RESOURCEUSAGE_CONNECTABLE = 0x00000001;
 
-        [DllImport("mpr.dll")]
+        [DllImport("mpr.dll", CharSet = CharSet.Auto)]
         private static extern int WNetGetUniversalName(string lpLocalPath, int dwInfoLevel, ref UNIVERSAL_NAME_INFO lpBuffer, ref int lpBufferSize);
 
         [DllImport("mpr", CharSet = CharSet.Auto)]
@@ -149,7 +149,8 @@ namespace JaldaRel.FileSystem
             unis = new UNIVERSAL_NAME_INFO();
             int iBufferSize = System.Runtime.InteropServices.Marshal.SizeOf(unis);
             // The first call passes a buffer sized for one pointer only, so a real name normally
-            // comes back as ERROR_MORE_DATA with the required size in iBufferSize.
+            // comes back as ERROR_MORE_DATA with the required size in iBufferSize. Both calls use
+            // the same character set, so that size fits the second call.
             int retval = WNetGetUniversalName(mappedDrive, UNIVERSAL_NAME_INFO_LEVEL, ref unis, ref iBufferSize);
             if (ERROR_MORE_DATA == retval)
             {

@@ -106,29 +106,49 @@ namespace JaldaRel.Tests
         }
 
         [Fact]
-        public void ImageSlide_RotatesAdvertsUntilStopped()
+        public void ImageSlide_RotatesEachSlidesAdvertsOnTheUIThreadUntilStopped()
         {
             var first = new Bitmap(4, 4);
             var second = new Bitmap(4, 4);
             var fallback = new Bitmap(4, 4);
-            using (var slide = new ImageSlide { DefaultImage = fallback, TransitionInterval = 1 })
+            Action<int> pump = tenths =>
             {
+                for (int i = 0; i < tenths; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+            };
+            using (var fresh = new ImageSlide())
+            using (var form = new Form())
+            {
+                Assert.Equal(10, fresh.TransitionInterval);
+                var slide = new ImageSlide { DefaultImage = fallback, TransitionInterval = 1 };
+                var other = new ImageSlide();
+                form.Controls.Add(slide);
+                form.Controls.Add(other);
+                form.Show();
                 slide.StartAnimation();
                 Assert.Same(fallback, slide.Image);
                 slide.StopAnimation();
 
                 slide.ImageList.Add(new FTAdStruct { Image = first, Title = "one", URL = "http://localhost/1" });
                 slide.ImageList.Add(new FTAdStruct { Image = second, Title = "two", URL = "http://localhost/2" });
+                other.ImageList.Add(new FTAdStruct { Image = new Bitmap(4, 4), Title = "other", URL = "http://localhost/3" });
                 slide.StartAnimation();
+                Assert.Same(first, slide.Image);
+                Thread.Sleep(1500);
                 Assert.Same(first, slide.Image);
                 for (int i = 0; i < 50 && slide.Image == first; i++)
                 {
-                    Thread.Sleep(100);
+                    other.StopAnimation();
+                    other.StartAnimation();
+                    pump(1);
                 }
                 Assert.Same(second, slide.Image);
 
                 slide.StopAnimation();
-                Thread.Sleep(1500);
+                pump(15);
                 Assert.Same(second, slide.Image);
             }
         }

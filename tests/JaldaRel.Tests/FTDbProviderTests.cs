@@ -59,6 +59,7 @@ namespace JaldaRel.Tests
             FTDbProvider.AddFoldersMetadata("L2", "R2", left, right, syncID, false);
             FTDbProvider.AddFoldersMetadata("R3", "L3", left, right, -1, true);
             FTDbProvider.AddFoldersMetadata("L1", "R1", left, right, -1, false);
+            FTDbProvider.AddFoldersMetadata("R3", "L3", left, right, -1, true);
 
             Assert.Equal(3L, Count("tblFolders"));
             Assert.Equal(1L, Count("tblSync"));
@@ -134,6 +135,7 @@ namespace JaldaRel.Tests
             Assert.Equal("h1", hashLeft);
             Assert.Equal("h2", hashRight);
 
+            Assert.Equal(-1, FTDbProvider.GetPstErrorCount(left));
             FTDbProvider.UpdatePstErrorCount(left, 5);
             Assert.Equal(5, FTDbProvider.GetPstErrorCount(left));
             Assert.Equal(-1, FTDbProvider.GetPstErrorCount(right));

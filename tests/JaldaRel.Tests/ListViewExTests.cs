@@ -76,6 +76,27 @@ namespace JaldaRel.Tests
 
             Assert.Equal(new[] { "a", "b", "c", "d" }, Rows());
             Assert.Equal(4, list.Items.Count);
+
+            list.Items[0].Hide();
+            list.Items[0].Hide();
+            list.Items.ShowAll();
+            Assert.Equal(new[] { "a", "b", "c", "d" }, Rows());
+        }
+
+        [Fact]
+        public void IndexerSet_ReplacesTheRowAndItsControls()
+        {
+            AddText("a");
+            var old = new CheckBox();
+            var box = new CheckBox();
+            list.Items.Add(new ListViewItemEx(old));
+
+            list.Items[1] = new ListViewItemEx(box);
+            list.Items[0] = new ListViewItemEx("x");
+
+            Assert.Equal(new[] { "x", "" }, Rows());
+            Assert.DoesNotContain(old, list.Controls.Cast<Control>());
+            Assert.Same(list, box.Parent);
         }
 
         [Fact]
@@ -113,11 +134,13 @@ namespace JaldaRel.Tests
         {
             AddText("a");
             AddText("b").Hide();
+            list.Items.Add(new ListViewItemEx(new CheckBox()));
 
             list.Items.Clear();
             list.Items.ShowAll();
 
             Assert.Empty(Rows());
+            Assert.Empty(list.Controls);
             Assert.Equal(0, list.Items.Count);
         }
 

@@ -77,7 +77,8 @@ namespace JaldaRel.Tests
             Assert.Equal(Md5("TrueTrue12False"), new FTAppointmentsFilter(true, true, 12, false, Categories()).GetFilterHash());
             Assert.Equal(Md5("FalseFalse3True"), new FTJournalFilter(false, false, 3, true, null).GetFilterHash());
             Assert.Equal(Md5("TrueFalseTrueWorkHome"), new FTTasksFilter(true, false, true, Categories()).GetFilterHash());
-            Assert.Equal(Md5("FalseTrueFalse"), new FTTasksFilter(false, true, 9, false, Categories(), true).GetFilterHash());
+            Assert.Equal(Md5("FalseTrueFalseTrue9"), new FTTasksFilter(false, true, 9, false, Categories(), true).GetFilterHash());
+            Assert.Equal(Md5("FalseTrueFalse"), new FTTasksFilter(false, false, 9, false, Categories(), true).GetFilterHash());
             Assert.Matches("^[0-9a-f]{32}$", new FTContactsFilter(false, false, null).GetFilterHash());
         }
 

@@ -131,6 +131,7 @@ namespace JaldaRel.CustomGraphics
                 graphics.DrawPath(pen, gp);
                 graphics.SmoothingMode = smoothingMode;
             }
+            gp.Dispose();
             return graphics;
         }
 
@@ -173,6 +174,7 @@ namespace JaldaRel.CustomGraphics
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             graphics.FillPath(brush, gp);
             graphics.SmoothingMode = smoothingMode;
+            gp.Dispose();
             return graphics;
         }
 

@@ -153,14 +153,18 @@ namespace JaldaRel.CustomUI
             if (enableRoundCorners)
             {
                 e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                // A new brush is created on every paint and only the last one is disposed with the
-                // control.
+                // A new brush is created on every paint; the one before it is disposed here and the
+                // last one with the control.
+                if (borderBrush != null)
+                    borderBrush.Dispose();
                 borderBrush = new SolidBrush(borderColor);
-                e.Graphics.DrawRoundedRectangle(new Pen(borderBrush),
+                Pen borderPen = new Pen(borderBrush);
+                e.Graphics.DrawRoundedRectangle(borderPen,
                     0.0f,
                     0.0f,
                     this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1,
                     borderRadius);
+                borderPen.Dispose();
                 e.Graphics.FillRoundedRectangle(borderBrush,
                     this.ClientRectangle.Left, this.ClientRectangle.Top,
                     this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1,
@@ -187,6 +191,8 @@ namespace JaldaRel.CustomUI
             // OnPaint draws the fill.
             if (enableGradient && (!enableRoundCorners))
             {
+                if (gradientBrush != null)
+                    gradientBrush.Dispose();
                 gradientBrush = new LinearGradientBrush(this.ClientRectangle, colorA, colorB, gradientFillStyle);
                 e.Graphics.FillRectangle(gradientBrush, this.ClientRectangle);
             }

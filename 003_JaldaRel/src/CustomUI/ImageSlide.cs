@@ -12,9 +12,9 @@ namespace JaldaRel.CustomUI
     public class ImageSlide : PictureBox
     {
         /// <summary>
-        /// Static, so the position in the rotation is shared by every ImageSlide instance.
+        /// This slide's position in its own rotation.
         /// </summary>
-        private static int currentImage;
+        private int currentImage;
         private Image _defaultImage;
         private readonly System.Timers.Timer TransitionIntervalTimer = new System.Timers.Timer();
         private readonly ToolTip imageTooltip = new ToolTip();
@@ -121,12 +121,11 @@ namespace JaldaRel.CustomUI
         {
             InitializeComponent();
             ImageCursor = Cursors.Hand;
-            // This passes 10000 through the seconds setter, then the next line overwrites the
-            // timer interval with 10000 ms, so the starting interval is 10 seconds.
-            TransitionInterval = 10000;
-            TransitionIntervalTimer.Interval = TransitionInterval;
-            // System.Timers.Timer raises Elapsed on a thread-pool thread, so SetNewImage runs off
-            // the UI thread.
+            // The seconds setter gives the timer its starting interval of 10 seconds.
+            TransitionInterval = 10;
+            // Elapsed is marshalled onto this control's thread, so SetNewImage runs on the UI
+            // thread.
+            TransitionIntervalTimer.SynchronizingObject = this;
             TransitionIntervalTimer.Elapsed += TransitionIntervalTimer_Elapsed;
             ImageList = new Collection<FTAdStruct>();
             imageTooltip.SetToolTip(this, "");
@@ -141,10 +140,10 @@ namespace JaldaRel.CustomUI
         }
 
         /// <summary>
-        /// Static, so the title and link on display are shared across all instances.
+        /// The title and link of the image on display in this slide.
         /// </summary>
-        private static string CurrentTitleText = "";
-        private static string CurrentURL = "";
+        private string CurrentTitleText = "";
+        private string CurrentURL = "";
 
         private void SetNewImage()
         {           
@@ -259,6 +258,11 @@ namespace JaldaRel.CustomUI
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                TransitionIntervalTimer.Dispose();
+                imageTooltip.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -449,10 +449,11 @@ namespace JaldaRel.CustomUI
             {
                 newitem = new ListViewItemEx(copy.SubItems.Cast<ListViewSubItem>().ToArray(), copy.ImageIndex) { Name = copy.Name, Tag = copy.Tag };
             }
-            // The clone shares this item's SubItems instance rather than a copy. Its controls are
-            // the same objects, and strings added through it are mirrored into the base subitems
-            // of the item that created the list.
-            newitem.SubItems = this.SubItems;
+            // The clone gets its own SubItems list, owned by the clone, with the same entries. Its
+            // controls are the same objects, and strings added through it are mirrored into the
+            // clone's own base subitems.
+            newitem.SubItems = new ArrayListEx(newitem);
+            newitem.SubItems.AddRange(this.SubItems);
             newitem.Parent = this.Parent;
             return newitem;
         }
@@ -579,13 +580,14 @@ namespace JaldaRel.CustomUI
         {
             get
             {
-                // Reads from the visible Items list. The setter replaces only this entry; the
-                // underlying ListView rows and embedded controls are not touched.
+                // Reads from the visible Items list. The setter takes the old item out, row and
+                // embedded controls (left undisposed for their item), and inserts the new one there.
                 return this.Items[index];
             }
             set
             {
-                this.Items[index] = value;
+                this.Remove(this.Items[index], true, true);
+                this.Insert(index, value);
             }
         }
 
@@ -613,8 +615,13 @@ namespace JaldaRel.CustomUI
         public override void Clear()
         {
             // All four collections are cleared, so Show can no longer bring back items that were
-            // hidden before the clear. The rows go through the owning view's own collection: under
-            // Mono's ListViewItem collection base.Clear() works on an empty list of its own.
+            // hidden before the clear. The embedded controls of visible and hidden items are
+            // removed and disposed first. The rows go through the owning view's own collection:
+            // under Mono's ListViewItem collection base.Clear() works on an empty list of its own.
+            foreach (ListViewItemEx item in this.Items.Concat(this.HiddenItems.Keys).ToList())
+            {
+                this.Remove(item);
+            }
             ((ListView)this._listView).Items.Clear();
             this.Items.Clear();
             this.HiddenItems.Clear();
@@ -858,8 +865,8 @@ namespace JaldaRel.CustomUI
                 this.HiddenItemsPositions.Add(index);
 
                 // RemoveHidden=false keeps the hidden record just made. temporary=true stops the
-                // embedded controls from being disposed. The clone shares the same SubItems list,
-                // so those controls are embedded again on Show.
+                // embedded controls from being disposed. The clone's SubItems hold the same
+                // controls, so they are embedded again on Show.
                 this.Remove(listViewItemEx, false, true);
             }
         }
@@ -968,12 +975,14 @@ namespace JaldaRel.CustomUI
             }
 
             // Turns a hide-order index into a recorded position, then finds the hidden item with
-            // that position. If two hidden items share a position value, the first one found in
-            // dictionary enumeration is returned.
+            // that position. Hidden items that share a position value are told apart by hide
+            // order: for the k-th use of the value in the position list, the k-th hidden item with
+            // that value in dictionary enumeration is returned.
             int index = this.HiddenItemsPositions[i];
+            int skip = this.HiddenItemsPositions.Take(i).Count(position => position == index);
             foreach (KeyValuePair<ListViewItemEx, int> entry in this.HiddenItems)
             {
-                if (entry.Value.Equals(index))
+                if (entry.Value.Equals(index) && skip-- == 0)
                 {
                     return entry.Key;
                 }
