@@ -28,8 +28,8 @@ namespace JaldaRel.OutlookFilters
             {
                 // The month count is written as plain digits; for example True, True, 6, False
                 // gives "TrueTrue6False".
-                hash = this.ExcludePrivate + this.ExcludeOldItems.ToString() + (object)this.ExcludedOldItemsMonthsCount + 
-                    (object) this.ExcludeCategories;
+                hash = this.ExcludePrivate + this.ExcludeOldItems.ToString() + this.ExcludedOldItemsMonthsCount +
+                    this.ExcludeCategories;
 
                 // The category list is ignored unless ExcludeCategories is true.
                 if ( this.ExcludeCategories && ( this.ExcludedCategories.Count > 0 ) )

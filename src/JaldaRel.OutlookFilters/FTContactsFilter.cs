@@ -22,7 +22,7 @@ namespace JaldaRel.OutlookFilters
             {
                 // For example, private and category exclusion both off gives "FalseFalse" before
                 // any categories.
-                hash = (object)this.ExcludePrivate + this.ExcludeCategories.ToString();
+                hash = this.ExcludePrivate + this.ExcludeCategories.ToString();
                 if ( this.ExcludeCategories && ( this.ExcludedCategories.Count > 0 ) )
                 {
                     foreach ( string category in this.ExcludedCategories )

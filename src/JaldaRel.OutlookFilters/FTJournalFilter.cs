@@ -27,8 +27,8 @@ namespace JaldaRel.OutlookFilters
             try
             {
                 // For example False, True, 12, True gives "FalseTrue12True" before any categories.
-                hash = this.ExcludePrivate + this.ExcludeOldItems.ToString() + (object)this.ExcludedOldItemsMonthsCount +
-                    (object)this.ExcludeCategories;
+                hash = this.ExcludePrivate + this.ExcludeOldItems.ToString() + this.ExcludedOldItemsMonthsCount +
+                    this.ExcludeCategories;
 
                 // With exclusion off or an empty list, only the flags and month count are hashed.
                 if ( this.ExcludeCategories && ( this.ExcludedCategories.Count > 0 ) )

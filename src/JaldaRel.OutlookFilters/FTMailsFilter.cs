@@ -28,8 +28,8 @@ namespace JaldaRel.OutlookFilters
             {
                 // Same layout as appointments, so identical settings give the same fingerprint for
                 // both filter kinds.
-                hash = this.ExcludePrivate + this.ExcludeOldItems.ToString() + (object)this.ExcludedOldItemsMonthsCount +
-                    (object)this.ExcludeCategories;
+                hash = this.ExcludePrivate + this.ExcludeOldItems.ToString() + this.ExcludedOldItemsMonthsCount +
+                    this.ExcludeCategories;
 
                 // Categories are only appended while category exclusion is on.
                 if ( this.ExcludeCategories && ( this.ExcludedCategories.Count > 0 ) )

@@ -38,8 +38,8 @@ namespace JaldaRel.OutlookFilters
             {
                 // The Boolean fields concatenate as "True"/"False" with no separator, for example
                 // "TrueFalseTrue".
-                hash = (object)this.ExcludePrivate + ( (object)this.ExcludeCompleted ).ToString() + 
-                    (object)this.ExcludeCategories;
+                hash = this.ExcludePrivate + this.ExcludeCompleted.ToString() +
+                    this.ExcludeCategories;
 
                 // Old-item settings only count when that exclusion is on, so a filter without it
                 // keeps the hash of the constructor that has no old-item settings.
