@@ -145,9 +145,8 @@ namespace JaldaRel.FileSystem
         /// <returns></returns>
         public static string GetUNCPath(string mappedDrive)
         {
-            UNIVERSAL_NAME_INFO unis;
-            unis = new UNIVERSAL_NAME_INFO();
-            int iBufferSize = System.Runtime.InteropServices.Marshal.SizeOf(unis);
+            UNIVERSAL_NAME_INFO unis = new UNIVERSAL_NAME_INFO();
+            int iBufferSize = Marshal.SizeOf(unis);
             // The first call passes a buffer sized for one pointer only, so a real name normally
             // comes back as ERROR_MORE_DATA with the required size in iBufferSize. Both calls use
             // the same character set, so that size fits the second call.
@@ -156,17 +155,17 @@ namespace JaldaRel.FileSystem
             {
                 // The second call fills unmanaged memory of the reported size; the string pointer
                 // inside it points into that same block.
-                IntPtr pBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(iBufferSize);
+                IntPtr pBuffer = Marshal.AllocHGlobal(iBufferSize);
                 try
                 {
                     // Get the universal name.
                     retval = WNetGetUniversalName(mappedDrive, UNIVERSAL_NAME_INFO_LEVEL, pBuffer, ref iBufferSize);
                     if (retval == NO_ERROR)
-                        unis = (UNIVERSAL_NAME_INFO)System.Runtime.InteropServices.Marshal.PtrToStructure(pBuffer, typeof(UNIVERSAL_NAME_INFO));
+                        unis = (UNIVERSAL_NAME_INFO)Marshal.PtrToStructure(pBuffer, typeof(UNIVERSAL_NAME_INFO));
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.FreeHGlobal(pBuffer);
+                    Marshal.FreeHGlobal(pBuffer);
                 }
             }
 

@@ -53,6 +53,6 @@ namespace JaldaRel.FileSystem
         /// <summary>
         /// 特殊性共享.
         /// </summary>
-        STYPE_SPECIAL = (uint)0x80000000,
+        STYPE_SPECIAL = 0x80000000,
     }
 }
