@@ -42,7 +42,7 @@ namespace JaldaRel.CustomUI
                 case 0x203: // WM_LBUTTONDBLCLK
                     // The double-click message is consumed before base processing. Neither the
                     // tree view's default handling nor its double-click events ever see it.
-                    m.Result = System.IntPtr.Zero;
+                    m.Result = IntPtr.Zero;
                     return; // ignore the message;
             }
 

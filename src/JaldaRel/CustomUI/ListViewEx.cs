@@ -366,7 +366,7 @@ namespace JaldaRel.CustomUI
         {
             // Goes into the extended list; AddBase ignores non-strings, so the subitem is also
             // added to the base list explicitly. Both lists grow by one.
-            this.SubItems.Add(item as Object);
+            this.SubItems.Add(item);
             base.SubItems.Add(item);
         }
 
@@ -686,8 +686,7 @@ namespace JaldaRel.CustomUI
                         int columnIndex = Item.SubItems.IndexOf(_object);
                         // The row is the insertion index taken directly. The controls are
                         // positioned for this row only.
-                        int itemIndex = index;
-                        _listView.AddEmbeddedControl((Control)_object, columnIndex, itemIndex);
+                        _listView.AddEmbeddedControl((Control)_object, columnIndex, index);
                     }
                 }
             }
