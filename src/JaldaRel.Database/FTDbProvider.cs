@@ -38,7 +38,7 @@ namespace JaldaRel.Database
         /// </summary>
         public static string GetRightFolderEntryID(string leftFolderEntryID, Guid leftStoreGUID, Guid rightStoreGUID)
         {
-            string folderID = null;
+            string folderEntryID2 = null;
             try
             {
                 using (SQLiteConnection sqliteConnection = FTDbProvider.GetSQLConnection())
@@ -57,7 +57,7 @@ namespace JaldaRel.Database
                             // one wins depends on SQLite's row order.
                             if (reader.Read())
                             {
-                                folderID = reader.GetString(0);
+                                folderEntryID2 = reader.GetString(0);
                             }
                         }
                     }
@@ -67,7 +67,7 @@ namespace JaldaRel.Database
             {
                 FTLog.Error(e.Message);
             }
-            return folderID;
+            return folderEntryID2;
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace JaldaRel.Database
 
                     using (SQLiteCommand insertData = sqliteConnection.CreateCommand())
                     {
-                        long storeID = -1;
+                        long folderID = -1;
 
                         // The pair lookup and insert only run when no syncID was given; a
                         // caller-supplied non-negative syncID is trusted as it stands.
@@ -169,14 +169,14 @@ namespace JaldaRel.Database
                         {
                             if (reader.Read())
                             {
-                                storeID = reader.GetInt64(0);
+                                folderID = reader.GetInt64(0);
                             }
                         }
 
                         // A row with this exact EntryID1/EntryID2 pair already exists, so nothing
                         // is inserted; this keeps the folder pair unique per sync row as far as
                         // this method sees it.
-                        if (storeID >= 0)
+                        if (folderID >= 0)
                         {
                             return;
                         }
@@ -845,8 +845,7 @@ namespace JaldaRel.Database
                     using (SQLiteCommand sqliteCommand = sqliteConnection.CreateCommand())
                     {
                         sqliteCommand.CommandText = "SELECT Password from tblStores WHERE FilePath = @FilePath";
-                        var insertParameterPath = new SQLiteParameter("@FilePath", filePath);
-                        sqliteCommand.Parameters.Add(insertParameterPath);
+                        sqliteCommand.Parameters.Add(new SQLiteParameter("@FilePath", filePath));
                         sqliteConnection.Open();
                         using (var reader = sqliteCommand.ExecuteReader())
                         {
@@ -878,12 +877,10 @@ namespace JaldaRel.Database
                     using (SQLiteCommand sqliteCommand = sqliteConnection.CreateCommand())
                     {
                         sqliteCommand.CommandText = "SELECT Password from tblStores WHERE FilePath = @FilePath";
-                        var insertParameterPath = new SQLiteParameter("@FilePath", filePath);
-                        sqliteCommand.Parameters.Add(insertParameterPath);
+                        sqliteCommand.Parameters.Add(new SQLiteParameter("@FilePath", filePath));
                         // The password parameter is already attached to the SELECT, which ignores
                         // it, so the same command can be reused for the write below.
-                        var insertParameterPassword = new SQLiteParameter("@Password", password);
-                        sqliteCommand.Parameters.Add(insertParameterPassword);
+                        sqliteCommand.Parameters.Add(new SQLiteParameter("@Password", password));
 
                         string query = "";
                         sqliteConnection.Open();
@@ -1230,9 +1227,9 @@ namespace JaldaRel.Database
         /// </summary>
         public static Guid GetStoreGUID(string storePath)
         {
-            Guid storeID = Guid.Empty;
+            Guid storeGUID = Guid.Empty;
             if (string.IsNullOrEmpty(storePath))
-                return storeID;
+                return storeGUID;
             try
             {
                 using (SQLiteConnection sqliteConnection = FTDbProvider.GetSQLConnection())
@@ -1246,7 +1243,7 @@ namespace JaldaRel.Database
                         {
                             if (reader.Read())
                             {
-                                storeID = reader.GetGuid(0);
+                                storeGUID = reader.GetGuid(0);
                             }
                         }
                     }
@@ -1257,7 +1254,7 @@ namespace JaldaRel.Database
                 FTLog.Error(ex.Message);
             }
 
-            return storeID;
+            return storeGUID;
         }
 
         /// <summary>
@@ -1273,7 +1270,7 @@ namespace JaldaRel.Database
                 {
                     using (SQLiteCommand sqliteCommand = sqliteConnection.CreateCommand())
                     {
-                        sqliteCommand.CommandText = string.Format("SELECT Guid1, Guid2 FROM tblSync");
+                        sqliteCommand.CommandText = "SELECT Guid1, Guid2 FROM tblSync";
                         sqliteConnection.Open();
                         using (var reader = sqliteCommand.ExecuteReader())
                         {
@@ -1333,7 +1330,7 @@ namespace JaldaRel.Database
                         // Only finished runs are considered here, so MAX always yields a finish
                         // time when any such row exists; scheduled and manual runs are both
                         // included.
-                        sqliteCommand.CommandText = string.Format("SELECT MAX(SyncFinishTime), SyncStartTime FROM tblSyncInfo WHERE (NOT (SyncFinishTime IS NULL))");
+                        sqliteCommand.CommandText = "SELECT MAX(SyncFinishTime), SyncStartTime FROM tblSyncInfo WHERE (NOT (SyncFinishTime IS NULL))";
                     }
                     sqliteConnection.Open();
                     using (var reader = sqliteCommand.ExecuteReader())
